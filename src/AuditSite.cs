@@ -316,13 +316,13 @@ namespace SPBGCS
                     // The database lives in a ProcessedDb folder next to the executable, which is
                     // created when it is missing.
                     string strDBFilePath = Application.ExecutablePath;
-                    int posOfLastSlash = strDBFilePath.LastIndexOf('\\');
+                    int posOfLastSlash = strDBFilePath.LastIndexOf(Path.DirectorySeparatorChar);
                     strDBFilePath = strDBFilePath.Substring(0, posOfLastSlash);
-                    if (strDBFilePath[strDBFilePath.Length - 1] != '\\')
+                    if (strDBFilePath[strDBFilePath.Length - 1] != Path.DirectorySeparatorChar)
                     {
-                        strDBFilePath += "\\";
+                        strDBFilePath += Path.DirectorySeparatorChar;
                     }
-                    strDBFilePath += "ProcessedDb\\";
+                    strDBFilePath += "ProcessedDb" + Path.DirectorySeparatorChar;
                     if (!Directory.Exists(strDBFilePath))
                     {
                         Directory.CreateDirectory(strDBFilePath);

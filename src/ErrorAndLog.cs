@@ -11,7 +11,7 @@ namespace SPBGCS
         {
             // The folder is created here so that the later save in WriteLog does not fail on a
             // missing directory.
-            DefaultLoggerPath = Environment.ExpandEnvironmentVariables("%programdata%").TrimEnd('\\') + "\\SysazoAuditSuite\\ErrorLog\\SPBGCS\\";
+            DefaultLoggerPath = Environment.ExpandEnvironmentVariables("%programdata%").TrimEnd(Path.DirectorySeparatorChar) + "\\SysazoAuditSuite\\ErrorLog\\SPBGCS\\".Replace('\\', Path.DirectorySeparatorChar);
 
             if (!Directory.Exists(DefaultLoggerPath))
             {
@@ -194,16 +194,16 @@ namespace SPBGCS
         {
             string strExecutionPath = Common.ExecutionPath;
 
-            string logFolder = (strExecutionPath.EndsWith("\\") ? strExecutionPath : strExecutionPath + "\\");
+            string logFolder = (strExecutionPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? strExecutionPath : strExecutionPath + Path.DirectorySeparatorChar);
             // GetParent on a path with a trailing backslash returns that folder itself, and Parent
             // then moves one level up. The log folder is therefore a sibling of the execution
             // folder.
-            logFolder = Directory.GetParent(logFolder).Parent.FullName + "\\" + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)" + "\\ErrorLogs";
+            logFolder = Directory.GetParent(logFolder).Parent.FullName + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)" + Path.DirectorySeparatorChar + "ErrorLogs";
 
             // Nothing is written unless this folder already exists; it is never created here.
             if (Directory.Exists(logFolder))
             {
-                logFolder = logFolder + @"\SPBGCSActivityLogs.txt";
+                logFolder = logFolder + Path.DirectorySeparatorChar + "SPBGCSActivityLogs.txt";
                 string logValue = "-------------------------------Error------------------------\n";
                 logValue += strLog;
                 logValue += "\n-----------------------------Error-----------------------------\n\n";
@@ -247,7 +247,7 @@ namespace SPBGCS
                 {
                     System.IO.Directory.CreateDirectory(AuditAutomationPath);
                 }
-                System.IO.File.AppendAllText(AuditAutomationPath + @"\" + "ErrorLogs" + ".txt", DateTime.Now.ToString() + "    " + Errors + Environment.NewLine);
+                System.IO.File.AppendAllText(AuditAutomationPath + Path.DirectorySeparatorChar + "ErrorLogs" + ".txt", DateTime.Now.ToString() + "    " + Errors + Environment.NewLine);
                 foreach (var file in System.IO.Directory.EnumerateFiles(AuditAutomationPath, "*.txt"))
                 {
                     if (file != null && System.IO.File.Exists(file))

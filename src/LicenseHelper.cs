@@ -47,16 +47,16 @@ namespace SPBGCS
                 {
                     string url = DomainName.Substring(8);
                     url += "(SharePoint Online)";
-                    if (!System.IO.Directory.Exists(root + "\\" + url))
+                    if (!System.IO.Directory.Exists(root + Path.DirectorySeparatorChar + url))
                     {
-                        System.IO.Directory.CreateDirectory(root + "\\" + url);
+                        System.IO.Directory.CreateDirectory(root + Path.DirectorySeparatorChar + url);
                         // The file path keeps a trailing space; Windows path normalisation strips
                         // it, so the same file is matched by the later Exists and Delete calls.
-                        root = root + "\\" + url + "\\SPOLicUserCount.txt ";
+                        root = root + Path.DirectorySeparatorChar + url + Path.DirectorySeparatorChar + "SPOLicUserCount.txt ";
                     }
                     else
                     {
-                        root = root + "\\" + url + "\\SPOLicUserCount.txt ";
+                        root = root + Path.DirectorySeparatorChar + url + Path.DirectorySeparatorChar + "SPOLicUserCount.txt ";
                     }
                 }
                 // A stale count file from an earlier run is removed first, so a failed script

@@ -155,6 +155,16 @@ namespace SPBGCS
                 using (RegistryKey regSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strSPList, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
                 {
                     domains = regSubKey.GetSubKeyNames().ToList();
+                    // Mono's registry keeps each key as a folder and splits a key name at '/', so a
+                    // tenant key "https://host" is listed as "https:" holding "host".
+                    foreach (string scheme in domains.Where(name => name.EndsWith(":")).ToList())
+                    {
+                        domains.Remove(scheme);
+                        using (RegistryKey schemeKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strSPList + "\\" + scheme))
+                        {
+                            domains.AddRange(schemeKey.GetSubKeyNames().Select(host => scheme + "//" + host));
+                        }
+                    }
                 }
             }
             catch (Exception ex)

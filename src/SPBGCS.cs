@@ -150,12 +150,12 @@ namespace SPBGCS
                         if (srcDomainInfo.LicenseExists && (!String.IsNullOrEmpty(srcDomainInfo.ClientID)) && (!String.IsNullOrEmpty(srcDomainInfo.SecretValue)))
                         {
                             string execPath = Common.ExecutionPath;
-                            string prntDir = Directory.GetParent(execPath.EndsWith("\\") ? execPath : execPath + "\\").Parent.FullName;
-                            string tenantFolder = prntDir + "\\" + Common.AlterUrlToFileName(strDomainName)+ "(SharePoint Online)";
+                            string prntDir = Directory.GetParent(execPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? execPath : execPath + Path.DirectorySeparatorChar).Parent.FullName;
+                            string tenantFolder = prntDir + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomainName)+ "(SharePoint Online)";
 
                             if (Directory.Exists(tenantFolder))
                             {
-                                string tenantDB = tenantFolder + "\\" + Common.AlterUrlToFileName(strDomainName) + "(SharePoint Online).dat";
+                                string tenantDB = tenantFolder + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomainName) + "(SharePoint Online).dat";
                                 if (File.Exists(tenantDB))
                                 {
                                     // The queue is locked because the dispatch worker dequeues it
@@ -335,11 +335,11 @@ namespace SPBGCS
                             Thread.Sleep(1000);
                             string fname = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_ffff", CultureInfo.InvariantCulture);
                             string execPath = Common.ExecutionPath;
-                            string prntDir = Directory.GetParent(execPath.EndsWith("\\") ? execPath : execPath + "\\").Parent.FullName;
-                            string dtTemp = prntDir + "\\" + Common.AlterUrlToFileName(sourceDomainInfo.DomainName) + "(SharePoint Online)\\DT_INST_FAILD";
+                            string prntDir = Directory.GetParent(execPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? execPath : execPath + Path.DirectorySeparatorChar).Parent.FullName;
+                            string dtTemp = prntDir + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(sourceDomainInfo.DomainName) + "(SharePoint Online)" + Path.DirectorySeparatorChar + "DT_INST_FAILD";
 
                             if (!Directory.Exists(dtTemp)) Directory.CreateDirectory(dtTemp);
-                            sourceDomainInfo.BackupDumpFileBaseName = dtTemp + "\\" + fname;
+                            sourceDomainInfo.BackupDumpFileBaseName = dtTemp + Path.DirectorySeparatorChar + fname;
                             AuditFinishData auditFinishData = new AuditFinishData();
                             if (sourceDomainInfo != null)
                             {
@@ -431,14 +431,14 @@ namespace SPBGCS
                                     else
                                     {
                                         FileInfo fi = new FileInfo(strXmlFile);
-                                        if (!Directory.Exists(fi.DirectoryName + "\\SqlFailed"))
+                                        if (!Directory.Exists(fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                                         {
-                                            Directory.CreateDirectory(fi.DirectoryName + "\\SqlFailed");
+                                            Directory.CreateDirectory(fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                                         }
                                         // File.Move throws if a file of the same name is already
                                         // in SqlFailed; nothing catches it here, which ends this
                                         // worker.
-                                        File.Move(strXmlFile, fi.DirectoryName + "\\SqlFailed\\" + fi.Name);
+                                        File.Move(strXmlFile, fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name);
                                     }
                                 }
                                 srcDomainInfo.BackupDumpFilePath.Remove(strXmlFile);
@@ -512,11 +512,11 @@ namespace SPBGCS
 
             foreach (string strDomain in RegistryUtility.GetDomainList(m_ErrorAndLog))
             {
-                string strExecPath = Common.ExecutionPath.TrimEnd(new char[]{ '\\'});
-                string failedDir = Directory.GetParent(strExecPath.EndsWith("\\") ? strExecPath : strExecPath + "\\").Parent.FullName + "\\" + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)\\DT_INST_FAILD\\";
+                string strExecPath = Common.ExecutionPath.TrimEnd(new char[]{ Path.DirectorySeparatorChar});
+                string failedDir = Directory.GetParent(strExecPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? strExecPath : strExecPath + Path.DirectorySeparatorChar).Parent.FullName + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)\\DT_INST_FAILD\\".Replace('\\', Path.DirectorySeparatorChar);
                 if (Directory.Exists(failedDir))
                 {
-                    if (!Directory.Exists(failedDir + "\\SqlFailed")) Directory.CreateDirectory(failedDir + "\\SqlFailed");
+                    if (!Directory.Exists(failedDir + Path.DirectorySeparatorChar + "SqlFailed")) Directory.CreateDirectory(failedDir + Path.DirectorySeparatorChar + "SqlFailed");
                     foreach (string file in Directory.GetFiles(failedDir, "*.xml"))
                     {
                         FileInfo fi = new FileInfo(file);
@@ -524,7 +524,7 @@ namespace SPBGCS
                         {
                             // Failures to move are ignored, so a file locked or already present at
                             // the target stays where it is.
-                            File.Move(file, failedDir + "\\SqlFailed\\" + fi.Name);
+                            File.Move(file, failedDir + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name);
                         }
                         catch { }
                     }
@@ -534,8 +534,8 @@ namespace SPBGCS
             {
                 foreach (string strDomain in RegistryUtility.GetDomainList(m_ErrorAndLog))
                 {
-                    string strExecPath = Common.ExecutionPath.TrimEnd(new char[]{ '\\'});
-                    string failedDir = Directory.GetParent(strExecPath.EndsWith("\\") ? strExecPath : strExecPath + "\\").Parent.FullName + "\\" + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)\\DT_INST_FAILD\\SqlFailed";
+                    string strExecPath = Common.ExecutionPath.TrimEnd(new char[]{ Path.DirectorySeparatorChar});
+                    string failedDir = Directory.GetParent(strExecPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? strExecPath : strExecPath + Path.DirectorySeparatorChar).Parent.FullName + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(SharePoint Online)\\DT_INST_FAILD\\SqlFailed".Replace('\\', Path.DirectorySeparatorChar);
                     if (Directory.Exists(failedDir))
                     {
                         // Files are listed before the domain check, so corrupt names still cost a

@@ -238,7 +238,7 @@ namespace SPBGCS
                         int count = 0;
                         int fileNo = 0;
 
-                        foreach (ReportBuilder.AuditData data in auditData.AuditData)
+                        foreach (AuditData data in auditData.AuditData)
                         {
                             // Workload must not be null here, because Equals is called on it. The
                             // match ignores case.
@@ -1860,14 +1860,14 @@ namespace SPBGCS
                 // This keeps a retry from that folder from creating SqlFailed\SqlFailed.
                 if (!fileInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (!Directory.Exists(fileInfo.DirectoryName + "\\SqlFailed"))
+                    if (!Directory.Exists(fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                     {
-                        Directory.CreateDirectory(fileInfo.DirectoryName + "\\SqlFailed");
+                        Directory.CreateDirectory(fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                     }
 
                     // The file keeps its name in the SqlFailed subfolder. File.Move throws if a
                     // file of that name is already there.
-                    File.Move(backupDumpFilePath, fileInfo.DirectoryName + "\\SqlFailed\\" + fileInfo.Name);
+                    File.Move(backupDumpFilePath, fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name);
                 }
 
                 errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);

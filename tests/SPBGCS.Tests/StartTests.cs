@@ -1,0 +1,42 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace SPBGCS.Tests
+{
+    public class StartTests
+    {
+        /// <summary>
+        /// Job 1 with job 2's licence gate: the program started as the README says, with the sample
+        /// tenant (no licence) in its registry, keeps running and reports the tenant as not tracked.
+        /// </summary>
+        [Fact]
+        public void StartedProgramKeepsRunningAndReportsTheUnlicensedTenant()
+        {
+            string home = Temp.NewFolder();
+            TestRegistry.CopyFolder(Path.Combine(InProgram.RepositoryFolder, "stubs", "sample-registry"), Path.Combine(home, "registry"));
+            Process program = InProgram.Start("mono", "\"" + Path.Combine(InProgram.BinFolder, "SPBGCS.exe") + "\"", home);
+            program.OutputDataReceived += (sender, e) => { };
+            program.BeginOutputReadLine();
+            try
+            {
+                string status = null;
+                for (int second = 0; second < 60 && status == null; second++)
+                {
+                    Thread.Sleep(1000);
+                    status = TestRegistry.ReadFromFolder(home, "https://contoso.sharepoint.com", "AG_COMM", "AG_COMM");
+                }
+                Assert.False(program.HasExited);
+                Assert.Matches(@"^Connection failed on : \d{4}/\d\d/\d\d .*\.Reason : Not tracking changes as license for SharePoint Online server has expired\.", status);
+            }
+            finally
+            {
+                if (!program.HasExited)
+                {
+                    program.Kill();
+                }
+            }
+        }
+    }
+}
