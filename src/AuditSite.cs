@@ -721,6 +721,7 @@ namespace SPBGCS
                     }
                     catch
                     {
+                        objAuditData = null;
                     }
                     if (objAuditData != null)
                         objListAuditRecords.Add(objAuditData);

@@ -22,7 +22,7 @@ namespace SPBGCS.Tests
 
         public static string Get(string domain, string subKey, string name)
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Common.RegistryDefaultSpDomainsList + "\\" + domain + "\\" + subKey))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Common.RegistryDefaultSpDomainsList + "\\" + domain + (subKey == "" ? "" : "\\" + subKey)))
             {
                 return key == null ? null : key.GetValue(name) as string;
             }
