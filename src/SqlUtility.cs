@@ -1319,9 +1319,9 @@ namespace SPBGCS
                         for (int j = 0; j < tmpPropertiesModified.Length; j++)
                         {
                             var singleData = tmpPropertiesModified[j];
-                            // An empty old value is shown as "N/A". A non-empty one gets an extra
-                            // opening quote. Name is read with ?. here, unlike the other cases.
-                            resultName += "\"" + singleData.Name?.ToString() + "\"" + " Changed from " + "\"" + (string.IsNullOrEmpty(singleData.OldValue.ToString()) ? "N/A" : ("\"" + singleData.OldValue?.ToString())) + "\" " + Environment.NewLine + "To " + "\"" + singleData.NewValue?.ToString() + "\"" + Environment.NewLine;
+                            // An empty old value is shown as "N/A". Name is read with ?. here,
+                            // unlike the other cases.
+                            resultName += "\"" + singleData.Name?.ToString() + "\"" + " Changed from " + "\"" + (string.IsNullOrEmpty(singleData.OldValue.ToString()) ? "N/A" : singleData.OldValue?.ToString()) + "\" " + Environment.NewLine + "To " + "\"" + singleData.NewValue?.ToString() + "\"" + Environment.NewLine;
                         }
                         resultName = resultName.Trim();
                         strToShow = new Tuple<string, string, string>(resultProperty, "High", resultName);
@@ -1348,7 +1348,7 @@ namespace SPBGCS
                             resultProperty = "Permission Level Revoked";
                             auditData["Operation"] = "PermissionLevelRevoked";
                         }
-                        if (resultProperty == "DLPRuleMatch")
+                        if (resultProperty == "DLP Rule Match")
                         {
                             // A match makes the event tenant-wide: its object becomes the domain
                             // name and its item type becomes "Tenant". These are the values stored

@@ -6,7 +6,7 @@
 #   trusted by Mono (cert-sync --user) and, through SSL_CERT_FILE, by pwsh;
 # - a hosts file mapping those names to 127.0.0.1, which with-standins.sh mounts over /etc/hosts in
 #   a private mount namespace (the machine's /etc/hosts stays as it is);
-# - the stand-ins, built.
+# - the stand-ins (Office 365, SQL Server), built.
 repo=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 home=${SPBGCS_HOME:-/tmp/spbgcs}
 names="login.windows.net login.microsoftonline.com manage.office.com manage-gcc.office.com manage.office365.us protection.apps.mil graph.microsoft.com"
@@ -31,3 +31,4 @@ export SSL_CERT_FILE="$tls/bundle.crt"
 { cat /etc/hosts; echo "127.0.0.1 $names"; } > "$home/hosts"
 
 dotnet build "$repo/stubs/Office365/Office365.csproj" -v q -nologo >/dev/null
+dotnet build "$repo/stubs/SqlServer/SqlServer.csproj" -v q -nologo >/dev/null

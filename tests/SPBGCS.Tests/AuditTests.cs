@@ -10,16 +10,18 @@ namespace SPBGCS.Tests
     {
         private const string Domain = "https://contoso.sharepoint.com";
         private const string TenantId = "contoso.onmicrosoft.com";
-        public static int SqlServerPort = 1;
 
-        /// <summary>The sample tenant of stubs/, as the suite's setup leaves it, with the given secret.</summary>
-        public static void SampleTenant(string secret)
+        /// <summary>
+        /// The sample tenant of stubs/, as the suite's setup leaves it, with the given secret and the
+        /// audit database on the SQL Server stand-in at that port.
+        /// </summary>
+        public static void SampleTenant(string secret, int sqlPort = 1)
         {
             TestRegistry.Set(Domain, "Globaladmininfo", "SubscriptionType", "Enterprise plan", "m_strTenantUrl", TenantId,
                 "m_strClientID", "6f1c2a3b-0d4e-4f5a-8b6c-7d8e9f0a1b2c", "m_strSecretValue", Common.EncryptString(secret));
             TestRegistry.Set(Domain, "ObjectstoAudit", "m_strMBCombo", "All", "strListValues", "");
             TestRegistry.Set(Domain, "OperationstoAudit", "m_strMBCombo", "All", "strListValues", "");
-            TestRegistry.Set(Domain, "Auditdatabaseinfo", "strServerName", "127.0.0.1," + SqlServerPort, "strDBName", "SPBGCS_Audit",
+            TestRegistry.Set(Domain, "Auditdatabaseinfo", "strServerName", "127.0.0.1," + sqlPort, "strDBName", "SPBGCS_Audit",
                 "strLogin", "spbgcs", "strPassword", Common.EncryptString("sample-db-password"), "strSQLAuthn", "true");
             TestRegistry.Set(Domain, "AG_COMM");
             TestRegistry.Set(Domain, "Changes");
