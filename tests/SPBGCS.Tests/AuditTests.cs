@@ -12,22 +12,6 @@ namespace SPBGCS.Tests
         private const string TenantId = "contoso.onmicrosoft.com";
 
         /// <summary>
-        /// The sample tenant of stubs/, as the suite's setup leaves it, with the given secret and the
-        /// audit database on the SQL Server stand-in at that port.
-        /// </summary>
-        public static void SampleTenant(string secret, int sqlPort = 1)
-        {
-            TestRegistry.Set(Domain, "Globaladmininfo", "SubscriptionType", "Enterprise plan", "m_strTenantUrl", TenantId,
-                "m_strClientID", "6f1c2a3b-0d4e-4f5a-8b6c-7d8e9f0a1b2c", "m_strSecretValue", Common.EncryptString(secret));
-            TestRegistry.Set(Domain, "ObjectstoAudit", "m_strMBCombo", "All", "strListValues", "");
-            TestRegistry.Set(Domain, "OperationstoAudit", "m_strMBCombo", "All", "strListValues", "");
-            TestRegistry.Set(Domain, "Auditdatabaseinfo", "strServerName", "127.0.0.1," + sqlPort, "strDBName", "SPBGCS_Audit",
-                "strLogin", "spbgcs", "strPassword", Common.EncryptString("sample-db-password"), "strSQLAuthn", "true");
-            TestRegistry.Set(Domain, "AG_COMM");
-            TestRegistry.Set(Domain, "Changes");
-        }
-
-        /// <summary>
         /// Runs one round of the form's audit worker for the tenant, read behind the licence check,
         /// and waits until its audit thread has finished.
         /// </summary>
@@ -51,7 +35,7 @@ namespace SPBGCS.Tests
         public void AuditDumpsTheKeptRecordsOnce()
         {
             if (InProgram.Started(this)) return;
-            SampleTenant("sample-client-secret");
+            TestRegistry.SampleTenant("sample-client-secret");
             string processed = Path.Combine(InProgram.BinFolder, "ProcessedDb");
             foreach (string file in Directory.Exists(processed) ? Directory.GetFiles(processed, TenantId + "*") : new string[0])
             {
@@ -99,7 +83,7 @@ namespace SPBGCS.Tests
         public void AuditWithAWrongSecretFailsTheConnection()
         {
             if (InProgram.Started(this)) return;
-            SampleTenant("not-the-secret");
+            TestRegistry.SampleTenant("not-the-secret");
 
             ProgramParts program = AuditOnce();
 

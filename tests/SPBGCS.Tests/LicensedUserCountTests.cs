@@ -15,7 +15,7 @@ namespace SPBGCS.Tests
         public void WorkerCountsTheLicensedUsersOfEachTenant()
         {
             if (InProgram.Started(this)) return;
-            AuditTests.SampleTenant("sample-client-secret");
+            TestRegistry.SampleTenant("sample-client-secret");
             const string withoutApp = "https://fabrikam.sharepoint.com";
             TestRegistry.Set(withoutApp, "Globaladmininfo", "SubscriptionType", "Enterprise plan");
             TestRegistry.Set(withoutApp, "AG_COMM");

@@ -28,7 +28,7 @@ namespace SPBGCS.Tests
         /// <summary>The sample tenant, read behind the licence check, with its audit database made ready.</summary>
         private static SourceDomainInfo TenantWithDatabase(SqlServerStandIn sql, ErrorAndLog log)
         {
-            AuditTests.SampleTenant("sample-client-secret", sql.Port);
+            TestRegistry.SampleTenant("sample-client-secret", sql.Port);
             SourceDomainInfo info = RegistryUtility.GetSourceDomainInfo(Domain, log, true);
             string error = "";
             Assert.True(SqlUtility.ValidateSqlConnection(info.SqlConnectionString, ref error, log), error);
@@ -46,7 +46,7 @@ namespace SPBGCS.Tests
         {
             if (InProgram.Started(this)) return;
             SqlServerStandIn sql = new SqlServerStandIn();
-            AuditTests.SampleTenant("sample-client-secret", sql.Port);
+            TestRegistry.SampleTenant("sample-client-secret", sql.Port);
             string dumps = Path.Combine(ProgramParts.TenantFolder(Domain), "DT_INST_FAILD");
             if (Directory.Exists(dumps))
             {

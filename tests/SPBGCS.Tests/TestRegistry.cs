@@ -7,6 +7,24 @@ namespace SPBGCS.Tests
     /// <summary>Writes tenant settings the way the suite's other programs leave them in the registry.</summary>
     public static class TestRegistry
     {
+        public const string SampleDomain = "https://contoso.sharepoint.com";
+
+        /// <summary>
+        /// The sample tenant of stubs/, as the suite's setup leaves it, with the given secret and the
+        /// audit database on the SQL Server stand-in at that port.
+        /// </summary>
+        public static void SampleTenant(string secret, int sqlPort = 1)
+        {
+            Set(SampleDomain, "Globaladmininfo", "SubscriptionType", "Enterprise plan", "m_strTenantUrl", "contoso.onmicrosoft.com",
+                "m_strClientID", "6f1c2a3b-0d4e-4f5a-8b6c-7d8e9f0a1b2c", "m_strSecretValue", Common.EncryptString(secret));
+            Set(SampleDomain, "ObjectstoAudit", "m_strMBCombo", "All", "strListValues", "");
+            Set(SampleDomain, "OperationstoAudit", "m_strMBCombo", "All", "strListValues", "");
+            Set(SampleDomain, "Auditdatabaseinfo", "strServerName", "127.0.0.1," + sqlPort, "strDBName", "SPBGCS_Audit",
+                "strLogin", "spbgcs", "strPassword", Common.EncryptString("sample-db-password"), "strSQLAuthn", "true");
+            Set(SampleDomain, "AG_COMM");
+            Set(SampleDomain, "Changes");
+        }
+
         /// <summary>Sets name/value pairs on a key under the tenant's key (or on the tenant's key for "").</summary>
         public static void Set(string domain, string subKey, params string[] namesAndValues)
         {
