@@ -116,13 +116,10 @@ namespace System.Management.Automation.Runspaces
 
     public class Runspace
     {
-        internal Runspace(InitialSessionState initialSessionState)
+        internal Runspace()
         {
-            InitialSessionState = initialSessionState;
             SessionStateProxy = new SessionStateProxy();
         }
-
-        public InitialSessionState InitialSessionState { get; private set; }
 
         public SessionStateProxy SessionStateProxy { get; private set; }
 
@@ -135,7 +132,7 @@ namespace System.Management.Automation.Runspaces
     {
         public static Runspace CreateRunspace(InitialSessionState initialSessionState)
         {
-            return new Runspace(initialSessionState);
+            return new Runspace();
         }
     }
 }
