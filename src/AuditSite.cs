@@ -844,9 +844,7 @@ namespace SPBGCS
                 // is URL-decoded.
                 if (strobjectId.IndexOf(strSearch, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    // The test ignores case but this IndexOf is case-sensitive. An ObjectId with
-                    // different casing gives -1 here, and the cut then lands at the wrong offset.
-                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch) + strSearch.Length);
+                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch, StringComparison.OrdinalIgnoreCase) + strSearch.Length);
                     if (strobjectId.Contains("/"))
                     {
                         auditData.ItemType = "Site";
@@ -859,7 +857,7 @@ namespace SPBGCS
                 }
                 else if (strobjectId.IndexOf(".sharepoint.com/sites/", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch2) + strSearch2.Length);
+                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch2, StringComparison.OrdinalIgnoreCase) + strSearch2.Length);
                     if (strobjectId.Contains("/"))
                     {
                         auditData.ItemType = "Site";
@@ -872,7 +870,7 @@ namespace SPBGCS
                 }
                 else if (strobjectId.IndexOf(strSearch3, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch3) + strSearch3.Length);
+                    strobjectId = strobjectId.Substring(strobjectId.IndexOf(strSearch3, StringComparison.OrdinalIgnoreCase) + strSearch3.Length);
                     if (strobjectId.Contains("/"))
                     {
                         auditData.ItemType = "Site";
