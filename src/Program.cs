@@ -18,8 +18,18 @@ namespace SPBGCS
                 const string MutexName = @"Global\" + programID;
                 using (var m = new Mutex(false, MutexName))
                 {
-                    // A zero timeout means a second instance exits at once instead of waiting.
-                    if (!m.WaitOne(0, false))
+                    // A zero timeout means a second instance exits at once instead of waiting. A
+                    // mutex left by an instance that ended without releasing it is taken over.
+                    bool bOwned;
+                    try
+                    {
+                        bOwned = m.WaitOne(0, false);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        bOwned = true;
+                    }
+                    if (!bOwned)
                         return;
                     GC.Collect();
                     Application.EnableVisualStyles();
@@ -28,9 +38,9 @@ namespace SPBGCS
                     m.ReleaseMutex();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                new ErrorAndLog(DateTime.Now, true).WriteLog(LogType.Error, "Program", "Main", DateTime.Now, ex.Message, ex.StackTrace);
             }
         }
     }

@@ -141,7 +141,10 @@ namespace SPBGCS
                             return (site.DomainName == strDomainName);
                         });
                     }
-                    tenantUnderAduit = (m_strTenantsUnderAudit.Contains(strDomainName));
+                    lock (m_strTenantsUnderAudit)
+                    {
+                        tenantUnderAduit = (m_strTenantsUnderAudit.Contains(strDomainName));
+                    }
                     // Registry is read only for tenants not already known in memory, so each
                     // tenant has at most one pending or running audit.
                     if (srcDomainInfo == null && !tenantUnderAduit)     // not found into the waiting list in memory and not under audit now
@@ -225,9 +228,9 @@ namespace SPBGCS
         /// </summary>
         private void bgWPAuditSpOnline_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
 
                     DateTime dtCurrentTime = DateTime.Now;
@@ -236,7 +239,7 @@ namespace SPBGCS
                     if (dtCurrentTime.Subtract(m_dtLastEnqueueTime).TotalMinutes >= m_nAuditIterationInterval)
                     {
                         // The running count is raised here and lowered in the completion handler
-                        // on an audit thread, without a lock.
+                        // on an audit thread, both under the lock of the tenants under audit.
                         while (m_nThreadRunningCount < m_nMaxDegreeOfParallelism && m_siteInfoWaitingQueue.Count > 0)
                         {
                             // The interval timer is reset only when a tenant is actually dequeued.
@@ -261,10 +264,13 @@ namespace SPBGCS
 
                                 // Marking the tenant as under audit stops AddSiteCollection from
                                 // queueing it again until a non-partial completion removes it.
-                                m_strTenantsUnderAudit.Add(sourceDomain.DomainName);
+                                lock (m_strTenantsUnderAudit)
+                                {
+                                    m_strTenantsUnderAudit.Add(sourceDomain.DomainName);
+                                    m_nThreadRunningCount++;
+                                }
 
                                 Thread threadAudit = new Thread(auditSite.AuditOffice365SharePoint);
-                                m_nThreadRunningCount++;
                                 threadAudit.Start();
                             }
                             sourceDomain = null;
@@ -282,13 +288,13 @@ namespace SPBGCS
                     {
                         m_nAuditIterationInterval = nValNow;
                     }
-
-                    Thread.Sleep(5000);
                 }
-            }
-            catch(Exception ex)
-            {
-                m_ErrorAndLog.WriteSPErrorLog("Error in bgWPAuditSpOnline_DoWork ->" + ex.Message);
+                catch(Exception ex)
+                {
+                    m_ErrorAndLog.WriteSPErrorLog("Error in bgWPAuditSpOnline_DoWork ->" + ex.Message);
+                }
+
+                Thread.Sleep(5000);
             }
         }
 
@@ -303,10 +309,13 @@ namespace SPBGCS
             {
                 SourceDomainInfo sourceDomainInfo = sender as SourceDomainInfo;
                 // Decrease thread count
-                if (m_nThreadRunningCount > 0 && !e.IsPartial)
+                lock (m_strTenantsUnderAudit)
                 {
-                    m_nThreadRunningCount--;
-                    m_strTenantsUnderAudit.Remove(sourceDomainInfo.DomainName);
+                    if (m_nThreadRunningCount > 0 && !e.IsPartial)
+                    {
+                        m_nThreadRunningCount--;
+                        m_strTenantsUnderAudit.Remove(sourceDomainInfo.DomainName);
+                    }
                 }
                 using (SqlUtility sqlUtility = new SqlUtility(m_ErrorAndLog))
                 {
@@ -317,7 +326,7 @@ namespace SPBGCS
                     // The connection string is reread so data is written to the database currently
                     // configured.
                     string sChangedSqlInfo = RegistryUtility.GetSourceDomainInfo(sourceDomainInfo.DomainName, m_ErrorAndLog, true).SqlConnectionString;
-                    if (!sConnectionString.Equals(sChangedSqlInfo, StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(sConnectionString, sChangedSqlInfo, StringComparison.OrdinalIgnoreCase))
                     {
                         sourceDomainInfo.SqlConnectionString = sChangedSqlInfo;
                     }
@@ -415,7 +424,7 @@ namespace SPBGCS
                                 {
                                     string sOldSqlInfo = srcDomainInfo.SqlConnectionString;
                                     string sNewSqlInfo = RegistryUtility.GetSourceDomainInfo(srcDomainInfo.DomainName, m_ErrorAndLog, true).SqlConnectionString;
-                                    if (!sOldSqlInfo.Equals(sNewSqlInfo, StringComparison.OrdinalIgnoreCase))
+                                    if (!string.Equals(sOldSqlInfo, sNewSqlInfo, StringComparison.OrdinalIgnoreCase))
                                     {
                                         srcDomainInfo.SqlConnectionString = sNewSqlInfo;
                                     }
@@ -435,10 +444,12 @@ namespace SPBGCS
                                         {
                                             Directory.CreateDirectory(fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                                         }
-                                        // File.Move throws if a file of the same name is already
-                                        // in SqlFailed; nothing catches it here, which ends this
-                                        // worker.
-                                        File.Move(strXmlFile, fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name);
+                                        // A file of the same name already in SqlFailed stays, so
+                                        // the move cannot throw and end this worker.
+                                        if (!File.Exists(fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name))
+                                        {
+                                            File.Move(strXmlFile, fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name);
+                                        }
                                     }
                                 }
                                 srcDomainInfo.BackupDumpFilePath.Remove(strXmlFile);
@@ -567,7 +578,7 @@ namespace SPBGCS
                                     string strError = string.Empty;
                                     string sOldSqlInfo = srcDomainInfo.SqlConnectionString;
                                     string sNewSqlInfo = RegistryUtility.GetSourceDomainInfo(srcDomainInfo.DomainName, m_ErrorAndLog, true).SqlConnectionString;
-                                    if (!sOldSqlInfo.Equals(sNewSqlInfo, StringComparison.OrdinalIgnoreCase))
+                                    if (!string.Equals(sOldSqlInfo, sNewSqlInfo, StringComparison.OrdinalIgnoreCase))
                                     {
                                         srcDomainInfo.SqlConnectionString = sNewSqlInfo;
                                     }

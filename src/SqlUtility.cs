@@ -16,10 +16,6 @@ namespace SPBGCS
             m_ErrorAndLog = errorAndLog;
         }
 
-        /// <summary>
-        /// The finalizer also clears the shared static logger. An instance collected while another
-        /// is still working removes that instance's logger too.
-        /// </summary>
         ~SqlUtility()
         {
             Dispose();
@@ -27,13 +23,12 @@ namespace SPBGCS
 
         public void Dispose()
         {
-            m_ErrorAndLog = null;
             GC.Collect();
         }
 
         /// <summary>
-        /// Static, so it is shared by every instance and the static methods. Disposing or
-        /// finalizing any one instance sets it to null for all of them.
+        /// Static, so it is shared by every instance and the static methods; each new instance sets
+        /// it, and disposing an instance leaves it for the others.
         /// </summary>
         static ErrorAndLog m_ErrorAndLog { get; set; }
 
@@ -147,8 +142,8 @@ namespace SPBGCS
             catch (Exception ex)
             {
 
-                // The static logger may have been cleared by Dispose of any instance, so the
-                // logger passed in is used when none is set.
+                // No instance may have set the static logger yet, so the logger passed in is
+                // used when none is set.
                 if (m_ErrorAndLog == null)
                 {
                     m_ErrorAndLog = errorAndLog;
@@ -240,9 +235,8 @@ namespace SPBGCS
 
                         foreach (AuditData data in auditData.AuditData)
                         {
-                            // Workload must not be null here, because Equals is called on it. The
-                            // match ignores case.
-                            if (data.Workload.Equals("sharepoint", StringComparison.OrdinalIgnoreCase))
+                            // The match ignores case; a record without a Workload is left out.
+                            if (string.Equals(data.Workload, "sharepoint", StringComparison.OrdinalIgnoreCase))
                             {
                                 #region Save to XML File
 
@@ -260,10 +254,10 @@ namespace SPBGCS
                                 singleNode.AppendChild(ClientIPNode);
 
                                 XmlNode CreationTimeNode = xmlDoc.CreateElement("CreationTime");
-                                // A fixed invariant format, so the text converts back to datetime
-                                // on insert whatever the machine's culture. 2024 style:
-                                // "2024-03-05 14:07:09".
-                                CreationTimeNode.InnerText = data.CreationTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                                // A fixed invariant ISO 8601 format, so the text converts back to
+                                // datetime on insert whatever the machine's culture or the SQL
+                                // login's language. 2024 style: "2024-03-05T14:07:09".
+                                CreationTimeNode.InnerText = data.CreationTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                                 singleNode.AppendChild(CreationTimeNode);
 
                                 XmlNode CustomEventNode = xmlDoc.CreateElement("CustomEvent");
@@ -724,9 +718,9 @@ namespace SPBGCS
                     break;
                 case "FileRecycled":
                     {
-                        // The stored Operation becomes "Deleted", so recycled and deleted files
-                        // appear under one operation in the tables.
-                        auditData["Operation"] = "Deleted";
+                        // The stored Operation becomes "FileDeleted", so recycled and deleted
+                        // files appear under one operation in the tables.
+                        auditData["Operation"] = "FileDeleted";
                         strToShow = new Tuple<string, string, string>("Deleted", "High", "File " + "\"" + auditData["SourceFileName"].ToString() + "\" : Deleted");
                     }
                     break;
@@ -1865,9 +1859,12 @@ namespace SPBGCS
                         Directory.CreateDirectory(fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                     }
 
-                    // The file keeps its name in the SqlFailed subfolder. File.Move throws if a
-                    // file of that name is already there.
-                    File.Move(backupDumpFilePath, fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name);
+                    // The file keeps its name in the SqlFailed subfolder. A file that is gone, or
+                    // whose name is already there, stays, so the status below is still written.
+                    if (fileInfo.Exists && !File.Exists(fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name))
+                    {
+                        File.Move(backupDumpFilePath, fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name);
+                    }
                 }
 
                 errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);

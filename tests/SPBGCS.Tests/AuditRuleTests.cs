@@ -184,13 +184,12 @@ namespace SPBGCS.Tests
         /// <summary>
         /// AddDataToXMLFile: SharePoint records only, at most 500 a file, named base.xml, base_1.xml,
         /// ...; an exact multiple of 500 leaves a last empty dump; nothing to dump writes nothing; a
-        /// record without a workload stops the dump with the files saved so far.
+        /// record without a workload is left out and the rest dumped.
         /// </summary>
         [Fact]
         public void DumpsHoldAtMostFiveHundredRecords()
         {
-            // A process of its own, with one SqlUtility: any instance disposed or finalized clears
-            // the logger that all of them share.
+            // A process of its own, with a log root of its own.
             if (InProgram.Started(this)) return;
             SqlUtility sql = new SqlUtility(new ErrorAndLog());
             string folder = Temp.NewFolder();
@@ -220,8 +219,8 @@ namespace SPBGCS.Tests
             SourceDomainInfo broken = new SourceDomainInfo { BackupDumpFileBaseName = Path.Combine(folder, "e"), BackupDumpFilePath = new List<string>() };
             List<AuditData> withoutWorkload = Enumerable.Range(0, 600).Select(i => new AuditData { Operation = "FileUploaded", Workload = i == 550 ? null : "SharePoint" }).ToList();
             sql.AddDataToXMLFile(new AuditFinishData { SourceDomainInfo = broken, AuditData = withoutWorkload });
-            Assert.Equal(new[] { "e.xml" }, broken.BackupDumpFilePath.Select(Path.GetFileName));
-            Assert.False(File.Exists(Path.Combine(folder, "e_1.xml")));
+            Assert.Equal(new[] { "e.xml", "e_1.xml" }, broken.BackupDumpFilePath.Select(Path.GetFileName));
+            Assert.Equal(new[] { 500, 99 }, broken.BackupDumpFilePath.Select(count));
         }
     }
 }

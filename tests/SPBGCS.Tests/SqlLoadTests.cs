@@ -39,7 +39,8 @@ namespace SPBGCS.Tests
         /// Job 5: a dump of job 4, made by the form's completion handler, is loaded by the form's SQL
         /// worker: the database created once, the schema sent, one insert batch a record with its
         /// friendly name, criticality and description, the file deleted, DT_INST set; with the
-        /// database stopped the next dump moves to SqlFailed.
+        /// database stopped the next dump moves to SqlFailed, as does the dump of a tenant with no
+        /// database settings.
         /// </summary>
         [Fact]
         public void WorkerLoadsDumpsIntoTheAuditDatabase()
@@ -78,11 +79,12 @@ namespace SPBGCS.Tests
                 return string.Join(" | ", new[] { "@p0", "@p1", "@p6", "@p10", "@p16", "@p17", "@p36", "@p37", "@p38" }.Select(name => SqlServerStandIn.Parameter(call, name)));
             }).ToArray();
             string docs = Domain + "/sites/hr/Shared Documents/";
+            // The event time in the ISO 8601 form that SQL Server reads alike in every login language.
             Assert.Equal(new[]
             {
-                "N/A | 2026-12-13 09:02:11 | " + Domain + " | File | " + docs + "Policies.docx | FileUploaded | Uploaded | Low | File \"Policies.docx\" : Uploaded",
-                "N/A | 2026-12-13 09:02:11 | " + Domain + " | Group | " + docs + "HR Members | Members Added | Members Added | High | Member \"megan@contoso.onmicrosoft.com\" added to group \"HR Members\"",
-                "198.51.100.7 | 2026-12-13 09:02:11 | " + Domain + " | Tenant | " + Domain + " | DLPRuleMatch | DLP Rule Match | High | Salaries.xlsx : DLP Rule Match",
+                "N/A | 2026-12-13T09:02:11 | " + Domain + " | File | " + docs + "Policies.docx | FileUploaded | Uploaded | Low | File \"Policies.docx\" : Uploaded",
+                "N/A | 2026-12-13T09:02:11 | " + Domain + " | Group | " + docs + "HR Members | Members Added | Members Added | High | Member \"megan@contoso.onmicrosoft.com\" added to group \"HR Members\"",
+                "198.51.100.7 | 2026-12-13T09:02:11 | " + Domain + " | Tenant | " + Domain + " | DLPRuleMatch | DLP Rule Match | High | Salaries.xlsx : DLP Rule Match",
             }, inserts);
 
             sql.Dispose();
@@ -90,6 +92,19 @@ namespace SPBGCS.Tests
                 new AuditFinishEventArgs { Success = true, IsPartial = true, AuditDataList = new List<AuditData> { Record("FileDeleted", "Old.pdf") } });
             ProgramParts.WaitFor(() => Directory.Exists(Path.Combine(dumps, "SqlFailed")) && Directory.GetFiles(Path.Combine(dumps, "SqlFailed"), "*.xml").Length == 1, 60, "the failed load");
             Assert.Empty(Directory.GetFiles(dumps, "*.xml"));
+
+            // A tenant without database settings keeps its records: dumped, then kept in SqlFailed
+            // by the same worker.
+            const string noDatabase = "https://fabrikam.sharepoint.com";
+            TestRegistry.Set(noDatabase, "Globaladmininfo", "SubscriptionType", "Enterprise plan");
+            string failed = Path.Combine(ProgramParts.TenantFolder(noDatabase), "DT_INST_FAILD", "SqlFailed");
+            if (Directory.Exists(failed))
+            {
+                Directory.Delete(failed, true);
+            }
+            program.Call("AuditSite_SiteAuditingComplete", RegistryUtility.GetSourceDomainInfo(noDatabase, program.Log, true),
+                new AuditFinishEventArgs { Success = true, IsPartial = true, AuditDataList = new List<AuditData> { Record("FileDeleted", "Old.pdf", r => r.DomainName = noDatabase) } });
+            ProgramParts.WaitFor(() => Directory.Exists(failed) && Directory.GetFiles(failed, "*.xml").Length == 1, 60, "the dump without a database");
         }
 
         /// <summary>
@@ -151,8 +166,8 @@ namespace SPBGCS.Tests
         /// <summary>
         /// WriteXmlToSql with damaged dumps: a dump cut off inside a record is repaired and its whole
         /// records loaded; one without a whole record, an empty one, or one that is closed but not
-        /// well formed loads nothing; each is deleted. An unreachable database moves the dump to
-        /// SqlFailed and reports the failure.
+        /// well formed loads nothing; each is deleted. A dump that cannot be saved is logged. An
+        /// unreachable database moves the dump to SqlFailed and reports the failure.
         /// </summary>
         [Fact]
         public void DamagedDumpsAreRepairedOrSkipped()
@@ -184,6 +199,11 @@ namespace SPBGCS.Tests
             Assert.Equal(0, load("closed", "<AuditData><AuditInfo><Id>1</Id></AuditData>"));
             Assert.Equal(2, load("whole", whole));
 
+            // Another loader disposed: this one still logs a dump it cannot save.
+            new SqlUtility(log).Dispose();
+            info.BackupDumpFileBaseName = Path.Combine(folder, "missing", "dump");
+            loader.AddDataToXMLFile(new AuditFinishData { SourceDomainInfo = info, AuditData = new List<AuditData> { Record("FileUploaded", "c.docx") } });
+
             info.SqlConnectionString = Common.GetConnectionString("127.0.0.1,1", Database, "spbgcs", "x", "true");
             string unreachable = Path.Combine(folder, "unreachable.xml");
             File.WriteAllText(unreachable, whole);
@@ -205,7 +225,7 @@ namespace SPBGCS.Tests
                 new { Record = Record("FileCheckedIn", "a.docx"), Expected = "Checked In | Medium | File \"a.docx\" : Checked In", Row = "FileCheckedIn | " + docs + "a.docx | File" },
                 new { Record = Record("FileCopied", "a.docx", r => r.EventData = "<SourceFileUrl>sites/hr/a.docx</SourceFileUrl><TargetFileUrl>sites/fin/a.docx</TargetFileUrl>"), Expected = "Copied | High | File \"sites/hr/a.docx\" : Copied from \"sites/hr/a.docx\"" + nl + "\t\t\tTo \"sites/fin/a.docx\"", Row = "FileCopied | " + docs + "a.docx | File" },
                 new { Record = Record("FileMoved", "b.docx", r => { r.SourceRelativeUrl = "Shared Documents"; r.DestinationRelativeUrl = "Archive"; }), Expected = "Moved | High | File \"b.docx\" : Moved From \"Shared Documents\"" + nl + "\t\t\tTo \"Archive\"", Row = "FileMoved | " + docs + "b.docx | File" },
-                new { Record = Record("FileRecycled", "c.docx"), Expected = "Deleted | High | File \"c.docx\" : Deleted", Row = "Deleted | " + docs + "c.docx | File" },
+                new { Record = Record("FileRecycled", "c.docx"), Expected = "Deleted | High | File \"c.docx\" : Deleted", Row = "FileDeleted | " + docs + "c.docx | File" },
                 new { Record = Record("FolderMoved", "Docs/Reports", r => r.DestinationRelativeUrl = "Archive/Docs"), Expected = "Moved | High | Folder \"Docs\" : Moved From \"" + docs + "Docs/Reports\"" + nl + "\t\t\tTo \"Archive\"", Row = "FolderMoved | " + docs + "Docs/Reports | File" },
                 new { Record = Record("SharingSet", "d.docx", r => { r.EventData = "<PermissionsGranted>Edit</PermissionsGranted>"; r.TargetUserOrGroupName = "grady@contoso.onmicrosoft.com"; }), Expected = "Permissions Granted | High | d.docx; PermissionsGranted to grady@contoso.onmicrosoft.com : \"Edit\"", Row = "SharingSet | " + docs + "d.docx | File" },
                 new { Record = Record("SharingSet", "d.docx", r => r.EventData = "<Group>HR</Added to group>"), Expected = "(none)", Row = "SharingSet | " + docs + "d.docx | File" },

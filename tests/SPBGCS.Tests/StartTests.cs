@@ -1,5 +1,7 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -37,6 +39,26 @@ namespace SPBGCS.Tests
                     program.Kill();
                 }
             }
+        }
+
+        /// <summary>
+        /// Job 1 after an instance that ended while holding the single-instance mutex: the program
+        /// still starts and keeps running.
+        /// </summary>
+        [Fact]
+        public void StartRunsAfterAnEndedInstanceLeftTheMutex()
+        {
+            if (InProgram.Started(this)) return;
+            Mutex earlier = new Mutex(false, @"Global\C32647F2-957D-4D76-B9E6-88995E5DCA66");
+            Thread ended = new Thread(() => earlier.WaitOne(0, false));
+            ended.Start();
+            ended.Join();
+
+            Thread main = new Thread(() => typeof(Common).Assembly.GetType("SPBGCS.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
+            main.SetApartmentState(ApartmentState.STA);
+            main.Start();
+            Assert.False(main.Join(5000), "the program ended at its start");
+            GC.KeepAlive(earlier);
         }
     }
 }
