@@ -826,9 +826,10 @@ namespace SPBGCS
             {
                 string strobjectId = auditData.ObjectId;
                 string strSearch = "/Lists/";
-                // When "/Lists/" is absent, LastIndexOf returns -1. The substring then starts at
-                // offset 6, not at the start of the string.
-                strobjectId = strobjectId.Substring(strobjectId.LastIndexOf(strSearch) + strSearch.Length);
+                // The name follows "/Lists/"; a list outside that folder is named by its last
+                // URL segment.
+                int nListsIndex = strobjectId.LastIndexOf(strSearch);
+                strobjectId = nListsIndex >= 0 ? strobjectId.Substring(nListsIndex + strSearch.Length) : strobjectId.Substring(strobjectId.LastIndexOf("/") + 1);
                 auditData.SourceFileName = strobjectId;
 
             }

@@ -54,10 +54,12 @@ namespace SPBGCS
                 {
                     if (subKey.GetValueNames().Contains("TOTAL_THREADS"))
                     {
-                        // If the stored value fails to parse, TryParse writes 0 into
-                        // maxThreadCount, so the default of 2 is lost. If the key or value is
-                        // missing, the exception path keeps the default of 2.
-                        int.TryParse(subKey.GetValue("TOTAL_THREADS", null).ToString(), out maxThreadCount);
+                        // A stored value that fails to parse keeps the default of 2, as a
+                        // missing key or value does through the exception path.
+                        if (!int.TryParse(subKey.GetValue("TOTAL_THREADS", null).ToString(), out maxThreadCount))
+                        {
+                            maxThreadCount = 2;
+                        }
                     }
                 }
             }
@@ -209,9 +211,8 @@ namespace SPBGCS
 
             catch (Exception)
             {
-
+                return false;
             }
-            // Failures are swallowed, so callers always see true.
             return true;
         }
 
@@ -608,12 +609,12 @@ namespace SPBGCS
                         string dateTime = subKey.GetValue("UserUpdateTime").ToString();
                         if (string.IsNullOrEmpty(dateTime))
                         {
-                            RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, lastLicensedUserCheckTime.ToString(), errorAndLog);
+                            RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, lastLicensedUserCheckTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), errorAndLog);
                         }
                         else
                         {
-                            // This parse uses InvariantCulture, unlike DelRecDate, so values
-                            // written with another culture's format may leave DateTime.MinValue.
+                            // This parse uses InvariantCulture, unlike DelRecDate, as the value is
+                            // written in the invariant month-first format.
                             DateTime.TryParse(dateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastLicensedUserCheckTime);
                         }
                     }
@@ -714,15 +715,15 @@ namespace SPBGCS
                     using (Microsoft.Win32.RegistryKey subKeyAuditDBInfo = subKey.OpenSubKey("Auditdatabaseinfo", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl))
                     {
                         strValueNames = subKeyAuditDBInfo.GetValueNames();
-                        // strSQLAuthn is not among the checked names. If it is absent, GetValue
-                        // returns null and ToString throws.
+                        // strSQLAuthn is not among the checked names; when it is absent the
+                        // login given is used.
                         if ((strValueNames.Contains("strServerName")) && (strValueNames.Contains("strDBName")) && (strValueNames.Contains("strLogin")) && (strValueNames.Contains("strPassword")))
                         {
                             string strServerName = subKeyAuditDBInfo.GetValue("strServerName").ToString();
                             string strDBName = subKeyAuditDBInfo.GetValue("strDBName").ToString();
                             string strLogin = subKeyAuditDBInfo.GetValue("strLogin").ToString();
                             string strPassword = Common.DecyptString(subKeyAuditDBInfo.GetValue("strPassword").ToString());
-                            string blnSQLAuth = subKeyAuditDBInfo.GetValue("strSQLAuthn").ToString();
+                            string blnSQLAuth = subKeyAuditDBInfo.GetValue("strSQLAuthn", "").ToString();
                             sourceDomainInfo.SqlConnectionString = Common.GetConnectionString(strServerName, strDBName, strLogin, strPassword, blnSQLAuth);
                         }
                         subKeyAuditDBInfo.Close();
@@ -878,9 +879,9 @@ namespace SPBGCS
                     else
                     {
                         DateTime myDate;
-                        // An unparsable EDate becomes DateTime.MinValue, which is far in the past
-                        // and is kept as is.
-                        DateTime.TryParse(strStartDate, out myDate);
+                        // EDate is written in the invariant month-first format. An unparsable EDate
+                        // becomes DateTime.MinValue, which is far in the past and is kept as is.
+                        DateTime.TryParse(strStartDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out myDate);
 
                         DateTime currentDate = DateTime.Now;
                         currentDate = currentDate.Date;
@@ -892,9 +893,7 @@ namespace SPBGCS
                         {
                             DateTime date = DateTime.Now;
                             date = date.AddDays(-1);
-                            // Unlike the empty case, this formats with the current culture, so the
-                            // separators can differ.
-                            strStartDate = date.ToString("MM/dd/yyyy HH:mm:ss");
+                            strStartDate = date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         }
                     }
 

@@ -108,6 +108,7 @@ namespace SPBGCS.Tests
                 new { Record = new AuditData { Operation = "AnonymousLinkCreated", ItemType = "File", ObjectId = docs + "a.docx" }, Expected = "Link | a.docx | " + docs + "a.docx | " },
                 new { Record = new AuditData { Operation = "ListItemUpdated", ItemType = "File", ObjectId = Domain + "/sites/hr/Lists/Tasks/3_.000" }, Expected = "List Item | 3_.000 | " + Domain + "/sites/hr/Lists/Tasks/3_.000 | " },
                 new { Record = new AuditData { Operation = "ListUpdated", ItemType = "List", ObjectId = Domain + "/sites/hr/Lists/Tasks" }, Expected = "List | Tasks | " + Domain + "/sites/hr/Lists/Tasks | " },
+                new { Record = new AuditData { Operation = "ListCreated", ItemType = "List", ObjectId = Domain + "/sites/hr/Contracts" }, Expected = "List | Contracts | " + Domain + "/sites/hr/Contracts | " },
                 new { Record = new AuditData { Operation = "SiteUpdated", ItemType = "Web", ObjectId = Domain + "/teams/sales%20team" }, Expected = "Site Collection | sales team | " + Domain + "/teams/sales%20team | " },
                 new { Record = new AuditData { Operation = "SiteUpdated", ItemType = "Site", ObjectId = Domain + "/sites/hr/benefits|" }, Expected = "Site | hr/benefits | " + Domain + "/sites/hr/benefits| | " },
                 new { Record = new AuditData { Operation = "SiteCollectionCreated", ItemType = "Site", ObjectId = Domain + "/Sites/Design" }, Expected = "Site Collection | Design | " + Domain + "/Sites/Design | " },
