@@ -446,9 +446,10 @@ namespace SPBGCS
                                         }
                                         // A file of the same name already in SqlFailed stays, so
                                         // the move cannot throw and end this worker.
-                                        if (!File.Exists(fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name))
+                                        string strFailedPath = fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name;
+                                        if (!File.Exists(strFailedPath))
                                         {
-                                            File.Move(strXmlFile, fi.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fi.Name);
+                                            File.Move(strXmlFile, strFailedPath);
                                         }
                                     }
                                 }

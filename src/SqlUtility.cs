@@ -1861,9 +1861,10 @@ namespace SPBGCS
 
                     // The file keeps its name in the SqlFailed subfolder. A file that is gone, or
                     // whose name is already there, stays, so the status below is still written.
-                    if (fileInfo.Exists && !File.Exists(fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name))
+                    string strFailedPath = fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name;
+                    if (fileInfo.Exists && !File.Exists(strFailedPath))
                     {
-                        File.Move(backupDumpFilePath, fileInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fileInfo.Name);
+                        File.Move(backupDumpFilePath, strFailedPath);
                     }
                 }
 
