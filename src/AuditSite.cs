@@ -58,7 +58,7 @@ namespace SPBGCS
             private OAuthMessageHandler messageHandler;
 
             //
-            // PULL AIxLOG RECORDS FROM O365 MANAGEMENT SERVICE
+            // PULL AUDIT LOG RECORDS FROM O365 MANAGEMENT SERVICE
             //
             public ErrorAndLog m_errorAndLog;
             /// <summary>
@@ -226,13 +226,13 @@ namespace SPBGCS
                                         if (response2.Result.IsSuccessStatusCode)
                                         {
                                             var logDataStream2 = response2.Result.Content.ReadAsStringAsync().Result;
-                                            string str12 = JsonPrettify(logDataStream2, ref objListAllRecords, ref objCSqlLiteHandler);
+                                            string strPrettified = JsonPrettify(logDataStream2, ref objListAllRecords, ref objCSqlLiteHandler);
                                             // A blob is marked processed only after JsonPrettify
                                             // returns, and only when the download succeeded.
                                             // Failed or non-success downloads are tried again on
                                             // the next run.
                                             objCSqlLiteHandler.SetProcessedTrue(aItem.Key);
-                                            strFinalRes += str12;
+                                            strFinalRes += strPrettified;
                                         }
                                     }
                                     catch (Exception ex)
@@ -308,10 +308,10 @@ namespace SPBGCS
                         m_errorAndLog.WriteLog(LogType.Error, "SharePointAuditOffice365", "CloseDatabase", DateTime.Now, ex.Message, ex.StackTrace);
                     }
                 }
-                public CSqlLiteHandler(string strTanentId, ErrorAndLog errorAndLog, string strDomainName)
+                public CSqlLiteHandler(string strDBFileName, ErrorAndLog errorAndLog, string strDomainName)
                 {
                     m_errorAndLog = errorAndLog;
-                    m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strTanentId\r\n" + strTanentId);
+                    m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strTanentId\r\n" + strDBFileName);
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler 1\n");
                     // The database lives in a ProcessedDb folder next to the executable, which is
                     // created when it is missing.
@@ -328,11 +328,11 @@ namespace SPBGCS
                         Directory.CreateDirectory(strDBFilePath);
                     }
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler 2\n");
-                    // strTanentId here is the full file name (tenant + content type + ".SPAUDIT"),
-                    // not just the tenant id.
-                    strDBFilePath += strTanentId;
+                    // The file name is the tenant id, the content type and ".SPAUDIT", as RetrieveContent
+                    // builds it.
+                    strDBFilePath += strDBFileName;
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strDBFilePath\r\n" + strDBFilePath);
-                    m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strTanentId\r\n" + strTanentId);
+                    m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strTanentId\r\n" + strDBFileName);
                     if (File.Exists(strDBFilePath))
                     {
                         m_objSQLite = new SQLiteConnection("Data Source=\"" + strDBFilePath + "\";Version=3;");
@@ -533,14 +533,14 @@ namespace SPBGCS
                     // Only the first feed is wrapped in a local try block. An exception from the
                     // DLP.All call falls through to the outer catch, which reports a general
                     // failure.
-                    strErrors = objCWebHook.RetrieveContent(m_sourceDomainInfo.TenantURL, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretValue, "Audit.SharePoint", ref objListAllRecords, m_sourceDomainInfo.m_strUrl, m_sourceDomainInfo.DomainName);
+                    strErrors = objCWebHook.RetrieveContent(m_sourceDomainInfo.TenantURL, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretValue, "Audit.SharePoint", ref objListAllRecords, m_sourceDomainInfo.ManagementApiHost, m_sourceDomainInfo.DomainName);
                 }
                 catch(System.Exception ex)
                 {
                     m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "exception RetrieveContent 1 " + ex.Message + ex.StackTrace + ex.ToString());
                 }
                 m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "after RetrieveContent " + auditDataList.ToString() + "Exception : " + strErrors);
-                string strErrors2 = objCWebHook.RetrieveContent(m_sourceDomainInfo.TenantURL, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretValue, "DLP.All", ref  objListAllRecords, m_sourceDomainInfo.m_strUrl, m_sourceDomainInfo.DomainName);
+                string strErrors2 = objCWebHook.RetrieveContent(m_sourceDomainInfo.TenantURL, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretValue, "DLP.All", ref  objListAllRecords, m_sourceDomainInfo.ManagementApiHost, m_sourceDomainInfo.DomainName);
                 List<string> strErrorsList = new List<string>();
                 if (strErrors != "")
                     strErrorsList.Add(strErrors);
@@ -786,10 +786,10 @@ namespace SPBGCS
                     // With no ModifiedProperties, the group name is the text between the first '>'
                     // and the next '<' in EventData. For example, "<Group>Sales</Group>" gives
                     // "Sales".
-                    string strGropName = auditData.EventData;
-                    strGropName = strGropName.Substring(strGropName.IndexOf(">") + 1);
-                    strGropName = strGropName.Substring(0, strGropName.IndexOf("<"));
-                    auditData.SourceFileName = strGropName;
+                    string strGroupName = auditData.EventData;
+                    strGroupName = strGroupName.Substring(strGroupName.IndexOf(">") + 1);
+                    strGroupName = strGroupName.Substring(0, strGroupName.IndexOf("<"));
+                    auditData.SourceFileName = strGroupName;
                 }
             }
             else if (auditData.Operation.IndexOf("accessrequest", StringComparison.OrdinalIgnoreCase) >= 0)

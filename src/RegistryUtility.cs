@@ -43,12 +43,12 @@ namespace SPBGCS
             int maxThreadCount = 2;
             try
             {
-                string regeysubstr = "SpOnlineDomainsList";
+                string domainsListKeyName = "SpOnlineDomainsList";
                 string regkey = Common.RegistryDefaultSpDomainsList;
                 // Cuts the domain-list path at its "SpOnlineDomainsList" segment so TOTAL_THREADS
                 // is read from the parent key. The search starts at an offset equal to that
                 // segment's length.
-                int regkeyindex = regkey.IndexOf(regeysubstr, regeysubstr.Length);
+                int regkeyindex = regkey.IndexOf(domainsListKeyName, domainsListKeyName.Length);
                 regkey = regkey.Remove(regkeyindex).TrimEnd('\\') + "\\TOTAL_THREADS";
                 using (RegistryKey subKey = Registry.LocalMachine.OpenSubKey(regkey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
                 {
@@ -634,18 +634,18 @@ namespace SPBGCS
                         strValueNames = subKeyGlobalAdmin.GetValueNames();
                         // Defaults to the commercial management endpoint. The plan names below
                         // must match the stored text exactly after trimming.
-                        sourceDomainInfo.m_strUrl = "manage.office.com";
+                        sourceDomainInfo.ManagementApiHost = "manage.office.com";
                         if (strValueNames.Contains("SubscriptionType"))
                         {
                             String SubscriptionType = subKeyGlobalAdmin.GetValue("SubscriptionType").ToString().Trim();
                             if (SubscriptionType == "Enterprise plan")
-                            { sourceDomainInfo.m_strUrl = "manage.office.com"; }
+                            { sourceDomainInfo.ManagementApiHost = "manage.office.com"; }
                             if (SubscriptionType == "GCC government plan")
-                            { sourceDomainInfo.m_strUrl = "manage-gcc.office.com"; }
+                            { sourceDomainInfo.ManagementApiHost = "manage-gcc.office.com"; }
                             if (SubscriptionType == "GCC High government plan")
-                            { sourceDomainInfo.m_strUrl = "manage.office365.us"; }
+                            { sourceDomainInfo.ManagementApiHost = "manage.office365.us"; }
                             if (SubscriptionType == "DoD government plan")
-                            { sourceDomainInfo.m_strUrl = "protection.apps.mil"; }
+                            { sourceDomainInfo.ManagementApiHost = "protection.apps.mil"; }
                         }
 
 
@@ -723,8 +723,8 @@ namespace SPBGCS
                             string strDBName = subKeyAuditDBInfo.GetValue("strDBName").ToString();
                             string strLogin = subKeyAuditDBInfo.GetValue("strLogin").ToString();
                             string strPassword = Common.DecyptString(subKeyAuditDBInfo.GetValue("strPassword").ToString());
-                            string blnSQLAuth = subKeyAuditDBInfo.GetValue("strSQLAuthn", "").ToString();
-                            sourceDomainInfo.SqlConnectionString = Common.GetConnectionString(strServerName, strDBName, strLogin, strPassword, blnSQLAuth);
+                            string strSQLAuthn = subKeyAuditDBInfo.GetValue("strSQLAuthn", "").ToString();
+                            sourceDomainInfo.SqlConnectionString = Common.GetConnectionString(strServerName, strDBName, strLogin, strPassword, strSQLAuthn);
                         }
                         subKeyAuditDBInfo.Close();
                     }

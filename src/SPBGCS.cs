@@ -133,7 +133,7 @@ namespace SPBGCS
                         continue;
                     }
                     SourceDomainInfo srcDomainInfo = null;
-                    bool tenantUnderAduit = false;
+                    bool tenantUnderAudit = false;
                     if (m_siteInfoWaitingQueue.Count > 0)
                     {
                         srcDomainInfo = m_siteInfoWaitingQueue.Find(delegate (SourceDomainInfo site)
@@ -143,11 +143,11 @@ namespace SPBGCS
                     }
                     lock (m_strTenantsUnderAudit)
                     {
-                        tenantUnderAduit = (m_strTenantsUnderAudit.Contains(strDomainName));
+                        tenantUnderAudit = (m_strTenantsUnderAudit.Contains(strDomainName));
                     }
                     // Registry is read only for tenants not already known in memory, so each
                     // tenant has at most one pending or running audit.
-                    if (srcDomainInfo == null && !tenantUnderAduit)     // not found into the waiting list in memory and not under audit now
+                    if (srcDomainInfo == null && !tenantUnderAudit)     // not found into the waiting list in memory and not under audit now
                     {
                         srcDomainInfo = RegistryUtility.GetSourceDomainInfo(strDomainName, m_ErrorAndLog);
                         if (srcDomainInfo.LicenseExists && (!String.IsNullOrEmpty(srcDomainInfo.ClientID)) && (!String.IsNullOrEmpty(srcDomainInfo.SecretValue)))

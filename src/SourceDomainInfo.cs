@@ -49,7 +49,7 @@ namespace SPBGCS
         public string BackupDumpFileBaseName { get; set; }
         public List<string> BackupDumpFilePath { get; set; }
         public DateTime LastOldRecordsCleanupTime { get; set; }
-        public string m_strUrl { get; set; }
+        public string ManagementApiHost { get; set; }
         public string TenantURL { get; set; }
         public string ClientID { get; set; }
         public string SecretValue { get; set; }

@@ -163,19 +163,18 @@ namespace SPBGCS
         {
             try
             {
-                using (SqlCommand sqlCmdTHA = new SqlCommand(m_strSPOA_sysazo_suite_DelDays_Dashboard, sqlConn))
-                {
-                    sqlCmdTHA.ExecuteNonQuery();
-                    sqlCmdTHA.Dispose();
-                }
-                using (SqlCommand sqlCmdDashboard = new SqlCommand(m_strSPOA_sysazo_suite_DelDays_THA, sqlConn))
+                using (SqlCommand sqlCmdDashboard = new SqlCommand(m_strSPOA_sysazo_suite_DelDays_Dashboard, sqlConn))
                 {
                     sqlCmdDashboard.ExecuteNonQuery();
                     sqlCmdDashboard.Dispose();
                 }
+                using (SqlCommand sqlCmdTHA = new SqlCommand(m_strSPOA_sysazo_suite_DelDays_THA, sqlConn))
+                {
+                    sqlCmdTHA.ExecuteNonQuery();
+                    sqlCmdTHA.Dispose();
+                }
 
-                string DATE_Time = DateTime.Now.ToString();
-                RegistryUtility.SetLastCleanUpTime(domainName, DATE_Time, m_ErrorAndLog);
+                RegistryUtility.SetLastCleanUpTime(domainName, DateTime.Now.ToString(), m_ErrorAndLog);
             }
             catch (Exception ex)
             {
@@ -833,19 +832,19 @@ namespace SPBGCS
                             }
                             catch (Exception) { }
                         }
-                        string sourceUrl = auditData["DestinationRelativeUrl"].ToString();
+                        string destinationUrl = auditData["DestinationRelativeUrl"].ToString();
                         // The destination is shortened by its last segment only when it ends with
                         // the trimmed name. "Site/Docs" with the name "Docs" becomes "Site".
-                        if (sourceUrl.EndsWith(fileName) && sourceUrl.Contains("/"))
+                        if (destinationUrl.EndsWith(fileName) && destinationUrl.Contains("/"))
                         {
                             try
                             {
-                                sourceUrl = sourceUrl.Substring(0, sourceUrl.LastIndexOf("/"));
-                                sourceUrl = sourceUrl.TrimEnd('/');
+                                destinationUrl = destinationUrl.Substring(0, destinationUrl.LastIndexOf("/"));
+                                destinationUrl = destinationUrl.TrimEnd('/');
                             }
                             catch (Exception) { }
                         }
-                        string resultAfterSplt = "Folder " + "\"" + fileName + "\"" + " : Moved From " + "\"" + auditData["ObjectId"].ToString() + "\"" + Environment.NewLine + "\t\t\tTo " + "\"" + sourceUrl + "\"";
+                        string resultAfterSplt = "Folder " + "\"" + fileName + "\"" + " : Moved From " + "\"" + auditData["ObjectId"].ToString() + "\"" + Environment.NewLine + "\t\t\tTo " + "\"" + destinationUrl + "\"";
                         strToShow = new Tuple<string, string, string>("Moved", "High", resultAfterSplt);
                     }
                     break;
@@ -1805,14 +1804,14 @@ namespace SPBGCS
 
                                         // The date uses the invariant culture, but the time part
                                         // follows the current culture's long time format.
-                                        string DATE_Time = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        string DATE_Log = "Data insertion failed on : " + DATE_Time + "\n Reason : " + ex.Message;
+                                        string failedTime = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
+                                        string failedStatus = "Data insertion failed on : " + failedTime + "\n Reason : " + ex.Message;
 
 
                                         // The registry value DT_INST keeps only the latest status
                                         // text. A failing row overwrites an earlier success stamp
                                         // from another file.
-                                        errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", DATE_Log);
+                                        errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", failedStatus);
                                     }
                                 }
                                 cmd.Dispose();
@@ -1820,7 +1819,7 @@ namespace SPBGCS
                             sqlConnection.Close();
                             sqlConnection.Dispose();
 
-                            string DATE_Time1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
+                            string insertedTime = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
 
 
 
@@ -1829,9 +1828,9 @@ namespace SPBGCS
                             // its earlier value.
                             if (intRowsAffected > 0)
                             {
-                                string DATE_Log_Inst = "Data insertion successful on : " + DATE_Time1;
+                                string insertedStatus = "Data insertion successful on : " + insertedTime;
 
-                                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", DATE_Log_Inst);
+                                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", insertedStatus);
 
                             }
                         }
@@ -1871,11 +1870,11 @@ namespace SPBGCS
                 errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
                 errorAndLog.WriteErrorLogs(sourceDomainInfo.DomainName, "Exception caught while Writing data to SQL, Exception1 : " + ex.StackTrace.ToString());
 
-                string DATE_Time2 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                string DATE_Log2 = "Connection failed on : " + DATE_Time2 + ".Reason : " + ex.Message;
+                string failedTime = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
+                string failedStatus = "Connection failed on : " + failedTime + ".Reason : " + ex.Message;
 
 
-                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", DATE_Log2);
+                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", failedStatus);
 
             }
         }

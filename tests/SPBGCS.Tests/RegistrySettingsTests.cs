@@ -32,7 +32,7 @@ namespace SPBGCS.Tests
             SourceDomainInfo info = RegistryUtility.GetSourceDomainInfo(domain, Log, true);
 
             Assert.True(info.LicenseExists);
-            Assert.Equal("manage-gcc.office.com", info.m_strUrl);
+            Assert.Equal("manage-gcc.office.com", info.ManagementApiHost);
             Assert.Equal("admin@fabrikam.onmicrosoft.com", info.UserName);
             Assert.Equal("p@ss word", info.Password);
             Assert.Equal("fabrikam.onmicrosoft.com", info.TenantURL);
@@ -78,7 +78,7 @@ namespace SPBGCS.Tests
                 TestRegistry.Set(domain, "Auditdatabaseinfo", "strServerName", "db", "strDBName", "Audit", "strLogin", "auditor",
                     "strPassword", Common.EncryptString("x"), "strSQLAuthn", "false");
                 SourceDomainInfo info = RegistryUtility.GetSourceDomainInfo(domain, Log, true);
-                Assert.Equal(endpoints[i, 1], info.m_strUrl);
+                Assert.Equal(endpoints[i, 1], info.ManagementApiHost);
                 Assert.Equal(AuditSelectionRule.All, info.ObjectToAuditSelectionRule);
                 Assert.Empty(info.ObjectsToAudit);
                 Assert.Contains("Integrated Security=SSPI", info.SqlConnectionString);
