@@ -553,29 +553,29 @@ namespace SPBGCS
                 // Only RecordType buckets "14", "6", "4" and "11" are posted. Other record types
                 // are collected but dropped here. Each posted bucket raises its own partial
                 // AuditComplete.
-                if (objListAllRecords.ContainsKey("" + 14))
+                if (objListAllRecords.ContainsKey("14"))
                 {
                     isPartial = true;
                     m_sourceDomainInfo.DataIsPartial = true;
-                    PostCollectedData(objListAllRecords["" + 14], true);
+                    PostCollectedData(objListAllRecords["14"], true);
                 }
-                if (objListAllRecords.ContainsKey("" + 6))
+                if (objListAllRecords.ContainsKey("6"))
                 {
                     isPartial = true;
                     m_sourceDomainInfo.DataIsPartial = true;
-                    PostCollectedData(objListAllRecords["" + 6], true);
+                    PostCollectedData(objListAllRecords["6"], true);
                 }
-                if (objListAllRecords.ContainsKey("" + 4))
+                if (objListAllRecords.ContainsKey("4"))
                 {
                     isPartial = true;
                     m_sourceDomainInfo.DataIsPartial = true;
-                    PostCollectedData(objListAllRecords["" + 4], true);
+                    PostCollectedData(objListAllRecords["4"], true);
                 }
-                if (objListAllRecords.ContainsKey("" + 11))
+                if (objListAllRecords.ContainsKey("11"))
                 {
                     isPartial = true;
                     m_sourceDomainInfo.DataIsPartial = true;
-                    PostCollectedData(objListAllRecords["" + 11], true);
+                    PostCollectedData(objListAllRecords["11"], true);
                 }
                 if (string.IsNullOrEmpty(strErrors))
                 {

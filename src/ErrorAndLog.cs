@@ -137,7 +137,7 @@ namespace SPBGCS
                         xmlDocument.AppendChild(mainNode);
                     }
 
-                    string strLogType = ((int)logType == (int)(LogType.Error) ? "Error_" : "Info_");
+                    string strLogType = (logType == LogType.Error ? "Error_" : "Info_");
 
                     // The element name uses a 12-hour clock with an AM/PM suffix. The "Error_" or
                     // "Info_" prefix keeps the name starting with a letter, as XML requires.
@@ -159,12 +159,12 @@ namespace SPBGCS
                     XmlNode errorNode = xmlDocument.CreateElement("ErrorOrMsg");
 
                     XmlAttribute typeAttribute = xmlDocument.CreateAttribute("Type");
-                    typeAttribute.Value = ((int)logType == (int)(LogType.Error) ? "Error" : "Info");
+                    typeAttribute.Value = (logType == LogType.Error ? "Error" : "Info");
                     errorNode.InnerText = errorString;
                     errorNode.Attributes.Append(typeAttribute);
                     subMainNode.AppendChild(errorNode);
 
-                    if ((int)logType == (int)(LogType.Error))
+                    if (logType == LogType.Error)
                     {
                         XmlNode stackTraceNode = xmlDocument.CreateElement("StackTrace");
 
@@ -229,9 +229,8 @@ namespace SPBGCS
                     key.Close();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 

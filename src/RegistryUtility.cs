@@ -122,7 +122,7 @@ namespace SPBGCS
                 errorAndLog.WriteLog(LogType.Error, "RegistryUtility", "GetLastModifiedRecordTime", DateTime.Now, ex.Message, ex.StackTrace);
             }
 
-            return lastModifiedRecordTime.ToString();
+            return lastModifiedRecordTime;
         }
 
         /// <summary>

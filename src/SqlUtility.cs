@@ -121,7 +121,7 @@ namespace SPBGCS
                 {
                     using (SqlCommand cmdCheckDb = new SqlCommand("SELECT database_id FROM sys.databases WHERE Name  = @databaseName", connMaster))
                     {
-                        cmdCheckDb.Parameters.AddWithValue("@databaseName", (object)databaseName ?? string.Empty);
+                        cmdCheckDb.Parameters.AddWithValue("@databaseName", databaseName ?? string.Empty);
                         connMaster.Open();
 
                         // check if database specified by the connection string exists
