@@ -27,7 +27,7 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Jobs 3 and 4 against the Office 365 stand-in: every blob of both feeds across the pages, the
+        /// Audit collection and dumps against the Office 365 stand-in: every blob of both feeds across the pages, the
         /// records the rules keep, named, dumped and queued for the SQL worker; nothing new the second
         /// time.
         /// </summary>

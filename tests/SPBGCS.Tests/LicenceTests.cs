@@ -6,7 +6,7 @@ namespace SPBGCS.Tests
     public class LicenceTests
     {
         /// <summary>
-        /// Job 9: with no values from the suite's licence manager the licence is refused, the
+        /// The licence check: with no values from the suite's licence manager the licence is refused, the
         /// tenant's settings are not read, and the support check (licence library stand-in) reports
         /// expired.
         /// </summary>

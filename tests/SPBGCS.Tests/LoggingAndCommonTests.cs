@@ -9,7 +9,7 @@ namespace SPBGCS.Tests
     public class LoggingAndCommonTests
     {
         /// <summary>
-        /// Job 10: the XML error log under programdata (one file a log object, entries named by type
+        /// Logging: the XML error log under programdata (one file a log object, entries named by type
         /// and time, stack traces of errors encoded), the tenant's activity log only where its
         /// ErrorLogs folder exists, and status values only on existing keys.
         /// </summary>
@@ -56,7 +56,7 @@ namespace SPBGCS.Tests
             Assert.Equal("status", TestRegistry.Get(domain, "AG_COMM", "AG_COMM"));
         }
 
-        /// <summary>Job 11: the helpers the jobs share.</summary>
+        /// <summary>The helpers the workers share.</summary>
         [Fact]
         public void CommonHelpers()
         {

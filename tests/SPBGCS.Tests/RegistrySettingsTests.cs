@@ -11,7 +11,7 @@ namespace SPBGCS.Tests
         private static readonly ErrorAndLog Log = new ErrorAndLog();
 
         /// <summary>
-        /// Job 8: a full tenant, read behind the licence check: endpoint by subscription type,
+        /// Tenant settings: a full tenant, read behind the licence check: endpoint by subscription type,
         /// decoded credentials, selection rules and lists, the connection string and the dates.
         /// </summary>
         [Fact]

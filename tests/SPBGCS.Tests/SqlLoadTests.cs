@@ -36,7 +36,7 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Job 5: a dump of job 4, made by the form's completion handler, is loaded by the form's SQL
+        /// The SQL load: a dump made by the form's completion handler is loaded by the form's SQL
         /// worker: the database created once, the schema sent, one insert batch a record with its
         /// friendly name, criticality and description, the file deleted, DT_INST set; with the
         /// database stopped the next dump moves to SqlFailed, as does the dump of a tenant with no
@@ -108,7 +108,7 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Job 6: at its start the retry worker moves leftover dumps into SqlFailed; an unlicensed
+        /// The retry: at its start the retry worker moves leftover dumps into SqlFailed; an unlicensed
         /// tenant's files then stay there.
         /// </summary>
         [Fact]
@@ -138,7 +138,7 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Job 2's cleanup (behind the licence): both purge procedures are sent and DelRecDate is
+        /// The cleanup of old records (behind the licence): both purge procedures are sent and DelRecDate is
         /// set; with the database unreachable DelRecDate stays.
         /// </summary>
         [Fact]

@@ -10,7 +10,7 @@ namespace SPBGCS.Tests
     public class StartTests
     {
         /// <summary>
-        /// Job 1 with job 2's licence gate: the program started as the README says, with the sample
+        /// The start with the licence gate: the program started as the README says, with the sample
         /// tenant (no licence) in its registry, keeps running and reports the tenant as not tracked.
         /// </summary>
         [Fact]
@@ -42,7 +42,7 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Job 1 after an instance that ended while holding the single-instance mutex: the program
+        /// The start after an instance that ended while holding the single-instance mutex: the program
         /// still starts and keeps running.
         /// </summary>
         [Fact]
