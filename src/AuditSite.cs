@@ -75,32 +75,32 @@ namespace SPBGCS
                     {
                         try
                         {
-                            string m_record_Id = aItem.Id;
+                            string strRecordId = aItem.Id;
                             // A record id is marked processed before any filtering, so records
                             // skipped below for their UserType are never read again on a later
                             // run.
-                            if (objCSqlLiteHandler.GetIfProcessed(m_record_Id))
+                            if (objCSqlLiteHandler.GetIfProcessed(strRecordId))
                                 continue;
                             else
-                                objCSqlLiteHandler.SetProcessedTrue(m_record_Id);
-                            string m_iUserType = aItem.UserType;
+                                objCSqlLiteHandler.SetProcessedTrue(strRecordId);
+                            string strUserType = aItem.UserType;
                             // UserType comes through as text, so the compare is against "3" and
                             // "4". Records with these two values are dropped after being marked
                             // processed.
-                            if (m_iUserType == "3" || m_iUserType == "4")
+                            if (strUserType == "3" || strUserType == "4")
                                 continue;
 
-                            string m_recordType = aItem.RecordType;
-                            string m_strmRecord = aItem.ToString();
+                            string strRecordType = aItem.RecordType;
+                            string strRecord = aItem.ToString();
 
                             // The same dictionary is shared by the Audit.SharePoint and DLP.All
                             // passes, so both feeds pile into one set of RecordType buckets.
-                            if (!objListAllRecords.ContainsKey(m_recordType))
+                            if (!objListAllRecords.ContainsKey(strRecordType))
                             {
-                                objListAllRecords.Add(m_recordType, new List<string>());
+                                objListAllRecords.Add(strRecordType, new List<string>());
                             }
 
-                            objListAllRecords[m_recordType].Add(m_strmRecord);
+                            objListAllRecords[strRecordType].Add(strRecord);
 
                         }
                         catch(System.Exception ex)
@@ -130,7 +130,7 @@ namespace SPBGCS
                 tenantId = tenantId.Replace("/", "");
                 tenantId = tenantId.Trim();
                 m_errorAndLog.WriteErrorLogs(strDomainName, "in RetrieveContent 1 uuuu " + tenantId + "  ====  " + AuditType + "\n");
-                string m_strError = "";
+                string strError = "";
                 // The database is opened before the try block, so CloseDatabase at the end also
                 // runs when an error happens during the fetch.
                 CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType + ".SPAUDIT", m_errorAndLog, strDomainName);
@@ -206,7 +206,7 @@ namespace SPBGCS
                                 // we need to prettify the output...
                                 //
                                 Console.WriteLine("Processing completed");
-                                List<KeyValuePair<string,string>> m_LstKeyVal = new List<KeyValuePair<string, string>>();
+                                List<KeyValuePair<string,string>> lstNewBlobs = new List<KeyValuePair<string, string>>();
                                 dynamic parsedJson = JsonConvert.DeserializeObject(logDataContent);
                                 foreach (dynamic aItem in parsedJson)
                                 {
@@ -216,17 +216,17 @@ namespace SPBGCS
                                     // table. A blob already finished on an earlier run is not
                                     // downloaded again.
                                     if(!objCSqlLiteHandler.GetIfProcessed(contentId))
-                                    m_LstKeyVal.Add(new KeyValuePair<string, string>(contentId,contentUrl));
+                                    lstNewBlobs.Add(new KeyValuePair<string, string>(contentId,contentUrl));
                                 }
-                                foreach (KeyValuePair<string,string> aItem in m_LstKeyVal)
+                                foreach (KeyValuePair<string,string> aItem in lstNewBlobs)
                                 {
                                     try
                                     {
-                                        var response2 = httpClient.GetAsync(aItem.Value);
-                                        if (response2.Result.IsSuccessStatusCode)
+                                        var blobResponse = httpClient.GetAsync(aItem.Value);
+                                        if (blobResponse.Result.IsSuccessStatusCode)
                                         {
-                                            var logDataStream2 = response2.Result.Content.ReadAsStringAsync().Result;
-                                            string strPrettified = JsonPrettify(logDataStream2, ref objListAllRecords, ref objCSqlLiteHandler);
+                                            var blobContent = blobResponse.Result.Content.ReadAsStringAsync().Result;
+                                            string strPrettified = JsonPrettify(blobContent, ref objListAllRecords, ref objCSqlLiteHandler);
                                             // A blob is marked processed only after JsonPrettify
                                             // returns, and only when the download succeeded.
                                             // Failed or non-success downloads are tried again on
@@ -241,7 +241,7 @@ namespace SPBGCS
                                         // Blob errors are added to the error text but do not stop
                                         // the page loop. Any one of them makes the whole run
                                         // report failure.
-                                        m_strError = m_strError + "\n" + ex.ToString();
+                                        strError = strError + "\n" + ex.ToString();
                                     }
                                 }
                             }
@@ -250,7 +250,7 @@ namespace SPBGCS
                                 // A non-success listing page replaces any blob errors gathered so
                                 // far and stops paging. Records already collected stay in the
                                 // dictionary.
-                                m_strError = response.ReasonPhrase;
+                                strError = response.ReasonPhrase;
                                 break;
                             }
                         } while (continueUrl != "");
@@ -260,10 +260,10 @@ namespace SPBGCS
                 {
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in exception RetrieveContent " + ex.ToString());
                     m_errorAndLog.WriteLog(LogType.Error, "SharePointAuditOffice365", "RetrieveContent", DateTime.Now, ex.Message, ex.StackTrace);
-                    m_strError = ex.ToString();
+                    strError = ex.ToString();
                 }
                 objCSqlLiteHandler.CloseDatabase();
-                return m_strError;
+                return strError;
             }
 
             /// <summary>
@@ -655,7 +655,7 @@ namespace SPBGCS
                             if (objAuditData.Operation == "FileAccessed")
                             {
                                 string strObjectId = objAuditData.ObjectId;
-                                bool delColl = false;
+                                bool isNoisyPage = false;
                                 foreach (string strNoisyName in m_strNoisyPageNames)
                                 {
                                     // The noisy names are lowercase and matched as suffixes of the
@@ -663,11 +663,11 @@ namespace SPBGCS
                                     // is dropped.
                                     if (strObjectId.ToLower().EndsWith(strNoisyName))
                                     {
-                                        delColl = true;
+                                        isNoisyPage = true;
                                         break;
                                     }
                                 }
-                                if (delColl)
+                                if (isNoisyPage)
                                     continue;
                                 else
                                 {

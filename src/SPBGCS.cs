@@ -345,10 +345,10 @@ namespace SPBGCS
                             string fname = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_ffff", CultureInfo.InvariantCulture);
                             string execPath = Common.ExecutionPath;
                             string prntDir = Directory.GetParent(execPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? execPath : execPath + Path.DirectorySeparatorChar).Parent.FullName;
-                            string dtTemp = prntDir + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(sourceDomainInfo.DomainName) + "(SharePoint Online)" + Path.DirectorySeparatorChar + "DT_INST_FAILD";
+                            string dumpFolder = prntDir + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(sourceDomainInfo.DomainName) + "(SharePoint Online)" + Path.DirectorySeparatorChar + "DT_INST_FAILD";
 
-                            if (!Directory.Exists(dtTemp)) Directory.CreateDirectory(dtTemp);
-                            sourceDomainInfo.BackupDumpFileBaseName = dtTemp + Path.DirectorySeparatorChar + fname;
+                            if (!Directory.Exists(dumpFolder)) Directory.CreateDirectory(dumpFolder);
+                            sourceDomainInfo.BackupDumpFileBaseName = dumpFolder + Path.DirectorySeparatorChar + fname;
                             AuditFinishData auditFinishData = new AuditFinishData();
                             if (sourceDomainInfo != null)
                             {
