@@ -328,8 +328,8 @@ namespace SPBGCS
                         Directory.CreateDirectory(strDBFilePath);
                     }
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler 2\n");
-                    // The file name is the tenant id, the content type and ".SPAUDIT", as RetrieveContent
-                    // builds it.
+                    // The file name is the tenant id, the content type and ".SPAUDIT", as
+                    // RetrieveContent builds it.
                     strDBFilePath += strDBFileName;
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strDBFilePath\r\n" + strDBFilePath);
                     m_errorAndLog.WriteErrorLogs(strDomainName, "in CSqlLiteHandler strTanentId\r\n" + strDBFileName);
