@@ -27,9 +27,9 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// Audit collection and dumps against the Office 365 stand-in: every blob of both feeds across the pages, the
-        /// records the rules keep, named, dumped and queued for the SQL worker; nothing new the second
-        /// time.
+        /// Audit collection and dumps against the Office 365 stand-in: every blob of both feeds
+        /// across the pages, the records the rules keep, named, dumped and queued for the SQL
+        /// worker; nothing new the second time.
         /// </summary>
         [Fact]
         public void AuditDumpsTheKeptRecordsOnce()

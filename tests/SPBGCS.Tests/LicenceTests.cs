@@ -6,9 +6,9 @@ namespace SPBGCS.Tests
     public class LicenceTests
     {
         /// <summary>
-        /// The licence check: with no values from the suite's licence manager the licence is refused, the
-        /// tenant's settings are not read, and the support check (licence library stand-in) reports
-        /// expired.
+        /// The licence check: with no values from the suite's licence manager the licence is
+        /// refused, the tenant's settings are not read, and the support check (licence library
+        /// stand-in) reports expired.
         /// </summary>
         [Fact]
         public void LicenceChecksRefuseWithoutALicence()

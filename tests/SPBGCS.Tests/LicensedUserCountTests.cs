@@ -7,9 +7,9 @@ namespace SPBGCS.Tests
     public class LicensedUserCountTests
     {
         /// <summary>
-        /// The licensed-user count: the form's licence-count worker runs the PowerShell script (stand-in engine, pwsh)
-        /// against the sign-in and Graph stand-in for a tenant with an app, and reports the missing
-        /// app of another tenant.
+        /// The licensed-user count: the form's licence-count worker runs the PowerShell script
+        /// (stand-in engine, pwsh) against the sign-in and Graph stand-in for a tenant with an app,
+        /// and reports the missing app of another tenant.
         /// </summary>
         [Fact]
         public void WorkerCountsTheLicensedUsersOfEachTenant()

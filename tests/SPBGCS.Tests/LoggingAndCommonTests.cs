@@ -9,8 +9,8 @@ namespace SPBGCS.Tests
     public class LoggingAndCommonTests
     {
         /// <summary>
-        /// Logging: the XML error log under programdata (one file a log object, entries named by type
-        /// and time, stack traces of errors encoded), the tenant's activity log only where its
+        /// Logging: the XML error log under programdata (one file a log object, entries named by
+        /// type and time, stack traces of errors encoded), the tenant's activity log only where its
         /// ErrorLogs folder exists, and status values only on existing keys.
         /// </summary>
         [Fact]

@@ -11,8 +11,9 @@ namespace SPBGCS.Tests
         private static readonly ErrorAndLog Log = new ErrorAndLog();
 
         /// <summary>
-        /// Tenant settings: a full tenant, read behind the licence check: endpoint by subscription type,
-        /// decoded credentials, selection rules and lists, the connection string and the dates.
+        /// Tenant settings: a full tenant, read behind the licence check: endpoint by subscription
+        /// type, decoded credentials, selection rules and lists, the connection string and the
+        /// dates.
         /// </summary>
         [Fact]
         public void SourceDomainInfoHoldsTheTenantsSettings()

@@ -108,8 +108,8 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// The retry: at its start the retry worker moves leftover dumps into SqlFailed; an unlicensed
-        /// tenant's files then stay there.
+        /// The retry: at its start the retry worker moves leftover dumps into SqlFailed; an
+        /// unlicensed tenant's files then stay there.
         /// </summary>
         [Fact]
         public void RetryWorkerMovesLeftoverDumpsToSqlFailed()
@@ -138,8 +138,8 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// The cleanup of old records (behind the licence): both purge procedures are sent and DelRecDate is
-        /// set; with the database unreachable DelRecDate stays.
+        /// The cleanup of old records (behind the licence): both purge procedures are sent and
+        /// DelRecDate is set; with the database unreachable DelRecDate stays.
         /// </summary>
         [Fact]
         public void CleanupSendsBothProceduresAndRecordsItsTime()

@@ -11,7 +11,8 @@ namespace SPBGCS.Tests
     {
         /// <summary>
         /// The start with the licence gate: the program started as the README says, with the sample
-        /// tenant (no licence) in its registry, keeps running and reports the tenant as not tracked.
+        /// tenant (no licence) in its registry, keeps running and reports the tenant as not
+        /// tracked.
         /// </summary>
         [Fact]
         public void StartedProgramKeepsRunningAndReportsTheUnlicensedTenant()
@@ -42,8 +43,8 @@ namespace SPBGCS.Tests
         }
 
         /// <summary>
-        /// The start after an instance that ended while holding the single-instance mutex: the program
-        /// still starts and keeps running.
+        /// The start after an instance that ended while holding the single-instance mutex: the
+        /// program still starts and keeps running.
         /// </summary>
         [Fact]
         public void StartRunsAfterAnEndedInstanceLeftTheMutex()
